@@ -15,7 +15,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using TelteLor;
-using TelteLor.InputCancel;
 using TelteLor.Expansion;
 
 using static TelteLor.StardewUtility;
@@ -24,7 +23,8 @@ using Netcode;
 public class Processing
 {
     private Func<ModSave> saveData;
-    private ModConfig _config;
+    private Func<ModConfig> _getConfig;
+    private ModConfig _config => _getConfig();
     private static Axe _fakeAxe;
 
     private ToggleTiles<Axe> _toggleTiles;
@@ -55,11 +55,11 @@ public class Processing
     private bool _staminaNotificationBeenDisplayed = false;
     private float _startSwitchCDTime = 0f;
 
-    public Processing(Func<ModSave> getData, ModConfig config)
+    public Processing(Func<ModSave> getData, Func<ModConfig> getConfig)
     {
         saveData = getData;
-        _config = config;
-        _toggleTiles = new ToggleTiles<Axe>("Axe", IsTileCanMark, () => { return config.usingMark; }, () => { return _config.switchToolKeepMark; });
+        _getConfig = getConfig;
+        _toggleTiles = new ToggleTiles<Axe>("Axe", IsTileCanMark, () => { return _config.usingMark; }, () => { return _config.switchToolKeepMark; });
         _toggleTiles.SetColor(new Color(0.8f, 0.3f, 0.15f, 0.9f));
     }
 

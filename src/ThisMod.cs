@@ -45,9 +45,9 @@ internal sealed class ThisMod : Mod
         helper.Events.Display.RenderedWorld += SpriteRenderer.OnRenderedWorld;
         helper.Events.Display.RenderedWorld += Time.RenderedWorldUpdate;
         helper.Events.GameLoop.UpdateTicked += Time.TickedUpdate;
-        // The save is passed as a factory so Processing always gets the current save object, even
-        // after a later load replaces it.
-        processing = new Processing(() => GetSave(), config);
+        // The save and the config are passed as factories so Processing always gets the current
+        // objects, even after a later load or a menu reset replaces them.
+        processing = new Processing(() => GetSave(), () => config);
         processing.SetupEvent(helper.Events);
         // The menu API is requested at launch, because other mods' APIs are not ready during
         // Entry.

@@ -64,6 +64,14 @@ namespace TelteLor
 		xTile.Dimensions.Rectangle viewport { get; }
 	}
 
+    public struct EventArgsFarmerTakeDamage
+    {
+        public Farmer farmer;
+        public int damage;
+        public bool overrideParry;
+        public Monster damager;
+    }
+
     /// <summary>
     /// hitID groups the monsters damaged by the same damageMonster call.
     /// </summary>

@@ -429,6 +429,27 @@ namespace TelteLor
             return new Vector2((int)(vector.X / 64f), (int)(vector.Y / 64f));
         }
 
+        /// <summary>
+        /// 工具栏上第一个该类型的工具
+        /// </summary>
+        /// <param name="who"></param>
+        /// <param name="index">its slot, or -1 when there is none</param>
+        /// <returns></returns>
+        public static T GetFirstToolFormToolBar<T>(Farmer who, out int index) where T : Tool
+        {
+            // The toolbar is the first 12 slots of the inventory.
+            for (var i = 0; i < 12 && i < who.Items.Count; i++)
+            {
+                if (who.Items[i] is T tool)
+                {
+                    index = i;
+                    return tool;
+                }
+            }
+            index = -1;
+            return null;
+        }
+
         public static bool IsLeoMoved()
         {
             return Game1.MasterPlayer.hasOrWillReceiveMail("leoMoved");

@@ -201,10 +201,11 @@ public class Processing
             bool isMark = !_toggleTiles.Contains(nearestTile);
 
             List<Vector2> tiles2;
-            // A range of 1 or less marks only the nearest tile. A range of N covers radius N minus
-            // 1 around it.
+            // A range of 1 or less marks only the nearest tile. A range of N covers it and radius N
+            // minus 1 around it.
             if (_config.MarkNearestTileRange <= 1) tiles2 = new List<Vector2>() { nearestTile };
             else tiles2 = StardewUtility.GetTilesByRange(nearestTile, _config.MarkNearestTileRange - 1);
+            tiles2.Add(nearestTile);
 
             foreach (Vector2 tile in tiles2)
             {

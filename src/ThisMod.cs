@@ -91,7 +91,7 @@ internal sealed class ThisMod : Mod
         if (result != null)
             saveData = result;
         else
-            GetSave();
+            saveData = new ModSave();
     }
 
     /// <summary>

@@ -158,6 +158,13 @@ public class JobTests
         File.Delete(file);
         Events.GameLoop.RaiseSaved();
         Assert.Equal(3, Newtonsoft.Json.JsonConvert.DeserializeObject<ModSave>(File.ReadAllText(file)).GetValue("wood"));
+
+        Game1.uniqueIDForThisGame = 2;
+        var other = $"Mods/AutoAxe/Saves/{Game1.GetSaveGameName()}.json";
+        Events.GameLoop.RaiseSaveLoaded();
+        Events.GameLoop.RaiseSaved();
+        Game1.uniqueIDForThisGame = 1;
+        Assert.Empty(Newtonsoft.Json.JsonConvert.DeserializeObject<ModSave>(File.ReadAllText(other)).dataList);
     }
 
     [Fact]

@@ -57,9 +57,10 @@ namespace StardewValley.Tools
         public Axe() { BaseName = "Axe"; }
 
         /// <summary>
-        /// Hits the tile at pixels x, y: a twig goes, a tree loses health (a seed goes at once), a
-        /// stump (level 1 or more) or a hollow log (level 2 or more) loses health; a hit costs the
-        /// user stamina unless the axe is efficient.
+        /// Hits the tile at pixels x, y: a twig goes, a tree loses health (a seed goes at once), so
+        /// does a fruit tree or a giant crop, a destroyable bush over the tile goes, a stump (level 1
+        /// or more) or a hollow log (level 2 or more) loses health; a hit costs the user stamina
+        /// unless the axe is efficient.
         /// </summary>
         public override void DoFunction(GameLocation location, int x, int y, int power, Farmer who)
         {
@@ -73,6 +74,18 @@ namespace StardewValley.Tools
                 if (tree.growthStage.Value == 0 || tree.health.Value <= 0)
                     location.terrainFeatures.Remove(tile);
             }
+            else if (feature is FruitTree fruitTree)
+            {
+                if ((fruitTree.health.Value -= damage) <= 0)
+                    location.terrainFeatures.Remove(tile);
+            }
+            else if (feature is GiantCrop crop)
+            {
+                if ((crop.health.Value -= damage) <= 0)
+                    location.terrainFeatures.Remove(tile);
+            }
+            else if (location.largeTerrainFeatures.Find(f => f is Bush destroyable && destroyable.isDestroyable() && f.getBoundingBox().Contains(x, y)) is { } bush)
+                location.largeTerrainFeatures.Remove(bush);
             else
             {
                 var clump = location.resourceClumps.Find(c => c.occupiesTile((int)tile.X, (int)tile.Y));

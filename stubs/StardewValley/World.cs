@@ -91,6 +91,7 @@ namespace StardewValley.TerrainFeatures
 
     public class GiantCrop : TerrainFeature
     {
+        public Netcode.NetField<float> health = new(3);
     }
 
     public class LargeTerrainFeature : TerrainFeature

@@ -21,7 +21,6 @@ internal class Program : Game
     private HashSet<string> _things;
     private int _frame, _sounds, _messages;
     private string _saveFile;
-    private bool _lookAtScreen;
     // Depth is clamped, not clipped, as the mod draws its markers at layer depth -1.
     private readonly RasterizerState _rasterizer = new() { CullMode = CullMode.None, DepthClipEnable = false };
 
@@ -79,7 +78,6 @@ internal class Program : Game
         Step(8, "drags to tile (17, 6)", () => { Game1.mouse = new Point(17 * 64 + 32, 6 * 64 + 32); _events.Input.RaiseCursorMoved(); });
         Step(1, "releases the right button", () => _events.Input.RaiseButtonReleased(SButton.MouseRight));
         Step(60, "waits", () => { });
-        Step(1, "looks at the screen", () => _lookAtScreen = true);
         Step(300, "walks right past the marks", () => farmer.MovePositionImpl(1, 4, 0, Game1.currentGameTime, Game1.viewport));
         Step(1, "saves", () => { _events.GameLoop.RaiseSaved(); _saveFile = $"Mods/AutoAxe/Saves/{Game1.GetSaveGameName()}.json"; });
     }
@@ -103,20 +101,6 @@ internal class Program : Game
             .Concat(location.terrainFeatures.Select(t => $"tree (stage {((Tree)t.Value).growthStage.Value}) {t.Key}"))
             .Concat(location.resourceClumps.Select(c => $"{(c.parentSheetIndex.Value == ResourceClump.stumpIndex ? "stump" : "hollow log")} {c.Tile}"))
             .ToHashSet();
-    }
-
-    /// <summary>The tiles whose centre shows the mod's mark colour on the back buffer.</summary>
-    private IEnumerable<string> MarkedTiles()
-    {
-        var pixels = new Color[1280 * 720];
-        GraphicsDevice.GetBackBufferData(pixels);
-        for (int y = 0; y < 11; y++)
-            for (int x = 0; x < 20; x++)
-            {
-                var c = pixels[(y * 64 + 32) * 1280 + x * 64 + 32];
-                if (c.R > 150 && c.G < 120 && c.B < 80)
-                    yield return $"({x}, {y})";
-            }
     }
 
     protected override void Update(GameTime gameTime)
@@ -153,8 +137,5 @@ internal class Program : Game
         Game1.spriteBatch.Begin(rasterizerState: _rasterizer);
         _events.Display.RaiseRenderedWorld();
         Game1.spriteBatch.End();
-        if (_lookAtScreen)
-            Console.WriteLine($"  marks drawn on tiles: {string.Join(" ", MarkedTiles())}");
-        _lookAtScreen = false;
     }
 }

@@ -253,7 +253,8 @@ public class JobTests
         EventPatcher.onFarmerMove += e => seen.Add("move");
         EventPatcher.onUseTool += who => seen.Add($"tool {who.Name}");
         EventPatcher.onAfterFarmerTakeDamage += e => seen.Add($"hurt {e.damage}");
-        EventPatcher.onAfterMonsterDamage += e => seen.Add($"hit {e.damage} #{e.hitID - EventArgsMonsterDamage.autoID}");
+        var hitIDs = new List<int>();
+        EventPatcher.onAfterMonsterDamage += e => { seen.Add($"hit {e.damage}"); hitIDs.Add(e.hitID); };
         EventPatcher.onAfterMonsterSlay += e => seen.Add($"slain {e.monster.Name}");
         npc.receiveGift(new Object("72", 1), farmer);
         npc.checkAction(farmer, location);
@@ -266,7 +267,10 @@ public class JobTests
         location.characters.Add(new Monster { Name = "Slime", Health = 10, Position = new Vector2(12, 10) * 64 });
         location.characters.Add(new Monster { Name = "Bat", Health = 3, Position = new Vector2(12, 10) * 64 });
         location.damageMonster(new Rectangle(12 * 64, 10 * 64, 64, 64), 5, 5, false, 0, 0, 0, 1, false, farmer, false);
-        Assert.Equal(new[] { "gift Abigail 72 Farmer", "before Abigail", "after Abigail", "slot 0", "move", "tool Farmer", "hurt 5", "hit 5 #0", "hit 5 #0", "slain Bat" }, seen);
+        location.damageMonster(new Rectangle(12 * 64, 10 * 64, 64, 64), 2, 2, false, 0, 0, 0, 1, false, farmer, false);
+        Assert.Equal(new[] { "gift Abigail 72 Farmer", "before Abigail", "after Abigail", "slot 0", "move", "tool Farmer", "hurt 5", "hit 5", "hit 5", "slain Bat", "hit 2" }, seen);
+        Assert.Equal(hitIDs[0], hitIDs[1]);
+        Assert.NotEqual(hitIDs[1], hitIDs[2]);
     }
 
     [Fact]

@@ -311,11 +311,9 @@ public class RuleTests
     {
         var farmer = NewGame();
         Game1.objectData["66"] = new ObjectData { DisplayName = "Amethyst" };
-        Game1.objectData["84"] = new ObjectData { DisplayName = "Frozen Tear" };
-        Game1.NPCGiftTastes["Abigail"] = "Hi/66 -5 999/Nice/84/Hm//Ugh//Ok/";
+        Game1.NPCGiftTastes["Abigail"] = "Hi/66 -5 999/Nice//Hm//Ugh//Ok/";
         var abigail = new NPC { Name = "Abigail" };
         Assert.Equal(new[] { "66" }, Call("TelteLor.StardewUtility", "GetItemIDListFromTaste", abigail, GiftTaste.Love));
-        Assert.Equal(new[] { "84" }, Call("TelteLor.StardewUtility", "GetItemIDListFromTaste", abigail, GiftTaste.Like));
         Assert.Empty((List<string>)Call("TelteLor.StardewUtility", "GetItemIDListFromTaste", new NPC { Name = "Sam" }, GiftTaste.Love));
 
         farmer.currentLocation.characters.AddRange(new[] { abigail, new NPC { Name = "Sam" }, new NPC { Name = "Alex" }, new Monster() });

@@ -554,7 +554,7 @@ public class Processing
         int damageDontAddCount = 0;
         Vector2 toolLocation = StardewUtility.GetFarmerToolLocation(Game1.player);
 
-        bool enableEfficient = false;
+        bool enableEfficient = true;
         // The shared fake axe copies the held tool's upgrade level each time, so its damage and
         // its stump or log rules follow the axe the player holds.
         _fakeAxe.UpgradeLevel = Game1.player.CurrentTool.UpgradeLevel;
@@ -602,8 +602,9 @@ public class Processing
             else
             {
                 _fakeAxe.IsEfficient = false;
-                // Stamina is checked again before every extra swing. A batch stops partway once
-                // stamina falls below the reserve, so the reserve holds even across many tiles.
+                // Stamina is checked again before every extra swing that costs stamina. A batch
+                // stops partway once stamina falls below the reserve, so the reserve holds even
+                // across many tiles.
                 var current = Game1.player.Stamina;
                 var max = Game1.player.MaxStamina;
                 var pct = current / max * 100;

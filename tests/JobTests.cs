@@ -173,6 +173,8 @@ public class JobTests
         NewGame();
         Directory.CreateDirectory("Mods/Other/AutoAxe/i18n");
         File.WriteAllText("Mods/Other/AutoAxe/i18n/fr.json", "{ \"GMCM.Enable\": \"Activer\" }");
+        // The game runs from another folder than the one that holds Mods.
+        Directory.SetCurrentDirectory(Directory.CreateDirectory("Game").FullName);
         try
         {
             Events.Content.RaiseLocaleChanged("fr");
@@ -183,6 +185,7 @@ public class JobTests
         }
         finally
         {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Directory.Delete("Mods/Other", true);
         }
     }

@@ -265,6 +265,7 @@ public class RuleTests
         Directory.CreateDirectory("Mods/Other/AutoAxe/Quests");
         File.WriteAllText("Mods/Other/AutoAxe/Quests/a.json", "{ \"dataList\": [] }");
         File.WriteAllText("Mods/Other/AutoAxe/Quests/b.json", "null");
+        Directory.SetCurrentDirectory(Directory.CreateDirectory("Game").FullName);
         try
         {
             var log = Log(() => Assert.Single(FileUtility.LoadOtherModsData<ModSave>("Quests")));
@@ -272,6 +273,7 @@ public class RuleTests
         }
         finally
         {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             Directory.Delete("Mods/Other", true);
         }
     }
@@ -297,6 +299,7 @@ public class RuleTests
         var she = new NPC { Gender = Gender.Female };
         Assert.Equal("she likes her axe", Call("TelteLor.StardewUtility", "TextGenderHandle", "[he/she] likes [his/her] axe", she));
         Assert.Equal("he said [no", Call("TelteLor.StardewUtility", "TextGenderHandle", "[he/she] said [no", new NPC()));
+        Assert.Equal("[note] she left", Call("TelteLor.StardewUtility", "TextGenderHandle", "[note] [he/she] left", she));
         Assert.Equal(4, ((List<Vector2>)Call("TelteLor.StardewUtility", "GetTilesByRange", Vector2.Zero, 0)).Count);
         Assert.Equal(24, ((List<Vector2>)Call("TelteLor.StardewUtility", "GetTilesByRange", Vector2.Zero, 2)).Count);
         Assert.Empty((List<Vector2>)Call("TelteLor.StardewUtility", "GetTilesByRange", Vector2.Zero, -1));
@@ -335,6 +338,11 @@ public class RuleTests
         Assert.Equal(Weather.Snow, Call("TelteLor.StardewUtility", "GetTodayWeather", location));
         weather.IsSnowing = false;
         Assert.Equal(Weather.Sunny, Call("TelteLor.StardewUtility", "GetTodayWeather", location));
+        weather.IsRaining = weather.IsLightning = true;
+        Assert.Equal(Weather.Lightning, Call("TelteLor.StardewUtility", "GetTodayWeather", location));
+        weather.IsLightning = false;
+        weather.IsGreenRain = true;
+        Assert.Equal(Weather.GreenRain, Call("TelteLor.StardewUtility", "GetTodayWeather", location));
     }
 
     [Fact]

@@ -66,9 +66,9 @@ namespace TelteLor
         {
 
             var path = Path.Combine(folder, fileName);
-            if (!Directory.Exists(folder))
+            if (!Directory.Exists(Path.Combine(_helper.DirectoryPath, folder)))
             {
-                Directory.CreateDirectory(folder);
+                Directory.CreateDirectory(Path.Combine(_helper.DirectoryPath, folder));
             }
             if (Path.GetExtension(path) != ".json")
             {
@@ -100,9 +100,9 @@ namespace TelteLor
         {
             // Create External Fold
             var modName = Path.GetFileName(_helper.DirectoryPath);
-            if (!Directory.Exists($"Mods/{modName}/External"))
+            if (!Directory.Exists(Path.Combine(_helper.DirectoryPath, "External")))
             {
-                Directory.CreateDirectory($"Mods/{modName}/External");
+                Directory.CreateDirectory(Path.Combine(_helper.DirectoryPath, "External"));
             }
 
             var result = new List<T>();
@@ -132,7 +132,7 @@ namespace TelteLor
                                 // different mods from overwriting each other.
                                 var _fileName = $"{otherModName}.{folder}.{fileName}";
 
-                                var destination = Path.Combine($"Mods/{modName}/External", _fileName);
+                                var destination = Path.Combine(_helper.DirectoryPath, "External", _fileName);
 
                                 // File.Copy without overwrite throws when the target exists, so
                                 // the copy from an earlier run is removed first.
@@ -178,9 +178,9 @@ namespace TelteLor
             // The game's English translation file is default.json, so "en" is mapped to it.
             if (language == "en") language = "default";
             var modName = Path.GetFileName(_helper.DirectoryPath);
-            if (!Directory.Exists($"Mods/{modName}/External_i18n"))
+            if (!Directory.Exists(Path.Combine(_helper.DirectoryPath, "External_i18n")))
             {
-                Directory.CreateDirectory($"Mods/{modName}/External_i18n");
+                Directory.CreateDirectory(Path.Combine(_helper.DirectoryPath, "External_i18n"));
             }
 
             var result = new Dictionary<string, string>();
@@ -208,7 +208,7 @@ namespace TelteLor
                                 var file = Path.Combine(folder, "i18n", fileName);
                                 var _fileName = $"{actor}.{modName}.{fileName}";
 
-                                var destination = Path.Combine($"Mods/{modName}/External_i18n", _fileName);
+                                var destination = Path.Combine(_helper.DirectoryPath, "External_i18n", _fileName);
 
                                 // A mod that has an i18n folder but no file for this language is
                                 // skipped without a log.

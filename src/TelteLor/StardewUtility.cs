@@ -150,13 +150,15 @@ namespace TelteLor
                         var girl = data.Substring(z2 + 1, z3 - z2 - 1);
                         var word = who.Gender == Gender.Female ? girl : boy;
                         data = data.Substring(0, z1) + word + data.Substring(z3 + 1);
-                        // The next loop pass starts on the last inserted character, because
+                        // The next loop pass starts right after the inserted text, because
                         // continue skips the increment. This way the inserted text is not scanned
                         // again for a tag start.
-                        start = z1 + word.Length - 1;
+                        start = z1 + word.Length;
                         z1 = z2 = z3 = -1;
                         continue;
                     }
+                    // A bracketed word with no '/' closes here and is not a tag.
+                    z1 = -1;
                 }
                 start++;
             }
@@ -352,9 +354,9 @@ namespace TelteLor
         {
             var netWorldState = Game1.netWorldState.Value;
             LocationWeather weather = netWorldState.GetWeatherForLocation(location.GetLocationContextId());
-            // Checked in a fixed order and the first match wins. Rain is reported before green
-            // rain, snow, lightning or wind.
-            if (weather.IsRaining)
+            // Checked in a fixed order and the first match wins. Green rain and storms also set
+            // the raining flag, so plain rain is only reported without them.
+            if (weather.IsRaining && !weather.IsGreenRain && !weather.IsLightning)
             {
                 return Weather.Rain;
             }

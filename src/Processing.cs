@@ -171,8 +171,8 @@ public class Processing
         if (farmer.CurrentTool == null || !(farmer.CurrentTool is Axe)) return;
 
         GameLocation location = farmer.currentLocation;
-        Vector2 _tile = StardewUtility.GetCharterTile(Game1.player);
-        List<Vector2> tiles = StardewUtility.GetTilesByRange(_tile, 10);
+        Vector2 playerTile = StardewUtility.GetCharterTile(Game1.player);
+        List<Vector2> tiles = StardewUtility.GetTilesByRange(playerTile, 10);
 
         // This sentinel stands for no valid tile found. It lies far outside any real map.
         Vector2 nearestTile = new Vector2(-32768, -32768);
@@ -200,14 +200,14 @@ public class Processing
             //开始获取标记状态
             bool isMark = !_toggleTiles.Contains(nearestTile);
 
-            List<Vector2> tiles2;
+            List<Vector2> markTiles;
             // A range of 1 or less marks only the nearest tile. A range of N covers it and radius N
             // minus 1 around it.
-            if (_config.MarkNearestTileRange <= 1) tiles2 = new List<Vector2>() { nearestTile };
-            else tiles2 = StardewUtility.GetTilesByRange(nearestTile, _config.MarkNearestTileRange - 1);
-            tiles2.Add(nearestTile);
+            if (_config.MarkNearestTileRange <= 1) markTiles = new List<Vector2>() { nearestTile };
+            else markTiles = StardewUtility.GetTilesByRange(nearestTile, _config.MarkNearestTileRange - 1);
+            markTiles.Add(nearestTile);
 
-            foreach (Vector2 tile in tiles2)
+            foreach (Vector2 tile in markTiles)
             {
                 if (IsTileCanMark(tile, location))
                 {
@@ -260,7 +260,7 @@ public class Processing
         var farmer = Game1.player;
         GameLocation location = farmer.currentLocation;
         //缓存区域
-        List<Vector2> tiles2 = new List<Vector2>();
+        List<Vector2> rangeTiles = new List<Vector2>();
         //返回区域
         tiles = new List<Vector2>();
         near = new List<Vector2>();
@@ -270,16 +270,16 @@ public class Processing
         // with radius range minus 1. A range of 0 or less gives no tiles at all.
         if (range == 1)
         {
-            tiles2.Add(toolLocation);
+            rangeTiles.Add(toolLocation);
         }
         if (range > 1)
         {
-            tiles2.AddRange(GetTilesByRange(GetFarmerTile(Game1.player), range - 1));
+            rangeTiles.AddRange(GetTilesByRange(GetFarmerTile(Game1.player), range - 1));
         }
 
-        for (int i = 0; i < tiles2.Count; i++)
+        for (int i = 0; i < rangeTiles.Count; i++)
         {
-            Vector2 tile = tiles2[i];
+            Vector2 tile = rangeTiles[i];
             if (tiles.Contains(tile)) continue;
             if (IsTileCanAxeTwig(tile, location) ||
                 IsTileCanAxeTree(tile, location) ||
@@ -431,11 +431,11 @@ public class Processing
     {
         resourceClump = null;
         GameLocation location = Game1.player.currentLocation;
-        foreach (ResourceClump resourceClump2 in location.resourceClumps)
+        foreach (ResourceClump clump in location.resourceClumps)
         {
-            if (resourceClump2.occupiesTile((int)tile.X, (int)tile.Y))
+            if (clump.occupiesTile((int)tile.X, (int)tile.Y))
             {
-                resourceClump = resourceClump2;
+                resourceClump = clump;
                 return true;
             }
         }
@@ -566,7 +566,7 @@ public class Processing
 
         GameLocation location = Game1.player.currentLocation;
 
-        List<Vector2> tiles2 = new List<Vector2>();
+        List<Vector2> swingTiles = new List<Vector2>();
 
         for (int i = 0; i < tiles.Count; i++)
         {
@@ -575,7 +575,7 @@ public class Processing
             // already hits it. It still uses up one slot of the efficiency budget.
             if (tile != toolLocation)
             {
-                tiles2.Add(tile);
+                swingTiles.Add(tile);
             }
             else
             {
@@ -587,7 +587,7 @@ public class Processing
             enableEfficient = false;
         }
 
-        while (tiles2.Count > 0)
+        while (swingTiles.Count > 0)
         {
             // Both skipped tiles and queued swings count toward the efficiency cap. With
             // efficiency 1, a single tile at the tool location already uses the whole budget and
@@ -611,14 +611,14 @@ public class Processing
                 if (pct < _config.retainStamina) return;
             }
 
-            Vector2 tile = tiles2.GetRandomOneAndRemove();
+            Vector2 tile = swingTiles.GetRandomOneAndRemove();
             // Each swing is queued with a delay of the remaining list size times 10 ms, so the
             // swings land spread out instead of in one frame. With 3 tiles left the first queued
             // swing waits 20 ms, the next 10 ms, and the last runs right away.
             DelayedAction.functionAfterDelay(() =>
             {
                 _fakeAxe.DoFunction(location, (int)tile.X * 64, (int)tile.Y * 64, 1, Game1.player);
-            }, tiles2.Count * 10);
+            }, swingTiles.Count * 10);
 
             damageDontAddCount += 1;
         }
@@ -627,9 +627,9 @@ public class Processing
     public static bool TryGetCurrentAxe(out Axe axe)
     {
         Farmer farmer = Game1.player;
-        if (farmer.CurrentTool != null && farmer.CurrentTool is Axe axe2)
+        if (farmer.CurrentTool != null && farmer.CurrentTool is Axe currentAxe)
         {
-            axe = axe2;
+            axe = currentAxe;
             return true;
         }
         axe = null;

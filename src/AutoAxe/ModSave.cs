@@ -35,11 +35,11 @@ namespace AutoAxe
                     return d;
                 }
             }
-            Data d_ = new Data(key);
+            Data newData = new Data(key);
 
-            dataList.Add(d_);
+            dataList.Add(newData);
 
-            return d_;
+            return newData;
         }
 
         /// <summary>

@@ -82,21 +82,21 @@ namespace TelteLor
         /// </summary>
         public static int autoID = 0;
 
-        public readonly Farmer farmer { get => k; }
-        public readonly Monster monster { get => m; }
+        public readonly Farmer farmer { get => _farmer; }
+        public readonly Monster monster { get => _monster; }
         
         public int damage;
         public int hitID;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        readonly Farmer k;
+        readonly Farmer _farmer;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        readonly Monster m;
+        readonly Monster _monster;
 
         internal EventArgsMonsterDamage(Farmer farmer, Monster monster, int damage)
         {
-            k = farmer;
-            m = monster;
+            _farmer = farmer;
+            _monster = monster;
             this.damage = damage;
             hitID = autoID;
         }

@@ -23,12 +23,12 @@ namespace TelteLor
             // its settings instead of adding a second one.
             for (var i = 0; i < tiles.Count; i++)
             {
-                var _tile = tiles[i];
-                if (_tile.position == tile)
+                var existing = tiles[i];
+                if (existing.position == tile)
                 {
-                    _tile.time = _tile.duration = duration;
-                    _tile.alpha = alpha;
-                    _tile.girdIndex = tileIndex;
+                    existing.time = existing.duration = duration;
+                    existing.alpha = alpha;
+                    existing.girdIndex = tileIndex;
                     return;
                 }
             }
@@ -54,9 +54,9 @@ namespace TelteLor
             // offset when drawing then centres it on the tile.
             tile.X -= (size.X / 2) / 64F;
             tile.Y -= (size.Y / 2) / 64F;
-            if (TextureAssets.TryGet(file, out var text))
+            if (TextureAssets.TryGet(file, out var texture))
             {
-                animates.Add(new Animate(tile, size, text, frames));
+                animates.Add(new Animate(tile, size, texture, frames));
             }
             else
             {
@@ -108,14 +108,14 @@ namespace TelteLor
             // 准心
             foreach (var group in aims.Values)
             {
-                foreach (var _aim in group.Values)
+                foreach (var aim in group.Values)
                 {
                     // The texture is looked up for each aim. If it is missing, that aim is skipped
                     // silently.
-                    if (TextureAssets.TryGet("UI/Aim", out var aim))
+                    if (TextureAssets.TryGet("UI/Aim", out var texture))
                     {
-                        Game1.spriteBatch.Draw(aim, Game1.GlobalToLocal(Game1.viewport, _aim.tile * 64F + new Vector2(32f, 32f)),
-                            new Rectangle?(Game1.getSourceRectForStandardTileSheet(aim, 0, -1, -1)), _aim.color, 0f, new Vector2(32f, 32f), _aim.GetScale(), SpriteEffects.None, -1f);
+                        Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, aim.tile * 64F + new Vector2(32f, 32f)),
+                            new Rectangle?(Game1.getSourceRectForStandardTileSheet(texture, 0, -1, -1)), aim.color, 0f, new Vector2(32f, 32f), aim.GetScale(), SpriteEffects.None, -1f);
                     }
                 }
             }
@@ -168,8 +168,8 @@ namespace TelteLor
             {
                 // Scale starts at 1.5 and shrinks linearly to 1 over one third of a second, then
                 // stays at 1.
-                float num = Mathf.Min((Time.time - drawTime) * 3f, 1f);
-                return 1f + 0.5f * (1f - num);
+                float progress = Mathf.Min((Time.time - drawTime) * 3f, 1f);
+                return 1f + 0.5f * (1f - progress);
             }
         }
         /// <summary>

@@ -124,41 +124,41 @@ namespace TelteLor
             // "[he/she]" becomes "she" for a female NPC. A tag with no '/' or no closing ']' is
             // left as it is.
             var start = 0;
-            var z1 = -1;
-            var z2 = -1;
-            var z3 = -1;
+            var open = -1;
+            var slash = -1;
+            var close = -1;
             while (start < data.Length)
             {
-                if (data[start] == '[' && z1 == -1)
+                if (data[start] == '[' && open == -1)
                 {
-                    z1 = start;
+                    open = start;
                 }
-                if (data[start] == '/' && z2 == -1)
+                if (data[start] == '/' && slash == -1)
                 {
-                    if (z1 != -1)
+                    if (open != -1)
                     {
-                        z2 = start;
+                        slash = start;
                     }
                 }
-                if (data[start] == ']' && z3 == -1)
+                if (data[start] == ']' && close == -1)
                 {
-                    if (z2 != -1)
+                    if (slash != -1)
                     {
-                        z3 = start;
+                        close = start;
                         // 开始替换
-                        var boy = data.Substring(z1 + 1, z2 - z1 - 1);
-                        var girl = data.Substring(z2 + 1, z3 - z2 - 1);
+                        var boy = data.Substring(open + 1, slash - open - 1);
+                        var girl = data.Substring(slash + 1, close - slash - 1);
                         var word = who.Gender == Gender.Female ? girl : boy;
-                        data = data.Substring(0, z1) + word + data.Substring(z3 + 1);
+                        data = data.Substring(0, open) + word + data.Substring(close + 1);
                         // The next loop pass starts right after the inserted text, because
                         // continue skips the increment. This way the inserted text is not scanned
                         // again for a tag start.
-                        start = z1 + word.Length;
-                        z1 = z2 = z3 = -1;
+                        start = open + word.Length;
+                        open = slash = close = -1;
                         continue;
                     }
                     // A bracketed word with no '/' closes here and is not a tag.
-                    z1 = -1;
+                    open = -1;
                 }
                 start++;
             }
@@ -419,16 +419,16 @@ namespace TelteLor
         {
             // Uses the centre of the bounding box, so the tile is where the body stands rather
             // than where the sprite's corner is.
-            var num = who.GetBoundingBox();
-            var vector = new Vector2(num.X + num.Width / 2, num.Y + num.Height / 2);
-            return new Vector2((int)(vector.X / 64f), (int)(vector.Y / 64f));
+            var boundingBox = who.GetBoundingBox();
+            var center = new Vector2(boundingBox.X + boundingBox.Width / 2, boundingBox.Y + boundingBox.Height / 2);
+            return new Vector2((int)(center.X / 64f), (int)(center.Y / 64f));
         }
 
         public static Vector2 GetFarmerToolLocation(Farmer who)
         {
             // Tool location is in pixels and is converted to a tile by truncating division by 64.
-            var vector = who.GetToolLocation();
-            return new Vector2((int)(vector.X / 64f), (int)(vector.Y / 64f));
+            var toolLocation = who.GetToolLocation();
+            return new Vector2((int)(toolLocation.X / 64f), (int)(toolLocation.Y / 64f));
         }
 
         /// <summary>
@@ -464,9 +464,9 @@ namespace TelteLor
         public static Vector2 GetCharterTile(Character who)
         {
             // Same centre-of-bounding-box rule as GetFarmerTile, for any character.
-            var num = who.GetBoundingBox();
-            var vector = new Vector2(num.X + num.Width / 2, num.Y + num.Height / 2);
-            return new Vector2((int)(vector.X / 64f), (int)(vector.Y / 64f));
+            var boundingBox = who.GetBoundingBox();
+            var center = new Vector2(boundingBox.X + boundingBox.Width / 2, boundingBox.Y + boundingBox.Height / 2);
+            return new Vector2((int)(center.X / 64f), (int)(center.Y / 64f));
         }
     }
 }

@@ -123,8 +123,8 @@ public class Processing
             // swing raises the use-tool event, and the event handler then processes the tiles
             // queued below.
             Vector2 tile = near.GetRandomOne();
-            farmer.FacingDirection = farmer.getGeneralDirectionTowards(tile * 64f);
-            farmer.lastClick = tile * 64f;
+            farmer.FacingDirection = farmer.getGeneralDirectionTowards(tile * Game1.tileSize);
+            farmer.lastClick = tile * Game1.tileSize;
             farmer.toolPower.Value = 0;
             farmer.BeginUsingTool();
             farmer.EndUsingTool();
@@ -184,7 +184,7 @@ public class Processing
             {
                 //如果可以标记
                 //那么以像素形式获取tile距离玩家的距离
-                Vector2 tilePixels = tile * 64f;
+                Vector2 tilePixels = tile * Game1.tileSize;
                 float distance = Vector2.Distance(tilePixels, farmer.Position);
                 if (distance < nearestDistance)
                 {
@@ -291,7 +291,7 @@ public class Processing
                 tiles.Add(tile);
                 // Only targets within one tile of the player can be the one that receives the real
                 // swing. The whole call fails when there is none.
-                if (Utility.withinRadiusOfPlayer((int)tile.X * 64, (int)tile.Y * 64, 1, Game1.player))
+                if (Utility.withinRadiusOfPlayer((int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize, 1, Game1.player))
                 {
                     near.Add(tile);
                 }
@@ -617,7 +617,7 @@ public class Processing
             // swing waits 20 ms, the next 10 ms, and the last runs right away.
             DelayedAction.functionAfterDelay(() =>
             {
-                _fakeAxe.DoFunction(location, (int)tile.X * 64, (int)tile.Y * 64, 1, Game1.player);
+                _fakeAxe.DoFunction(location, (int)tile.X * Game1.tileSize, (int)tile.Y * Game1.tileSize, 1, Game1.player);
             }, swingTiles.Count * 10);
 
             damageDontAddCount += 1;

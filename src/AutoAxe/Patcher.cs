@@ -27,7 +27,7 @@ namespace AutoAxe
 
         /// <summary>
         /// Harmony prefix: returning false skips the game's own use action, returning true lets it
-        /// run. Sheet index 600 is blocked from axe upgrade level 1 and 602 from level 2.
+        /// run. A stump is blocked from axe upgrade level 1 and a hollow log from level 2.
         /// </summary>
         public static bool performUseAction(ResourceClump __instance, Vector2 tileLocation)
         {
@@ -35,11 +35,11 @@ namespace AutoAxe
             // run.
             if (Game1.player.CurrentTool is Axe ax)
             {
-                if (__instance.parentSheetIndex.Value == 600 && ax.UpgradeLevel >= 1)
+                if (__instance.parentSheetIndex.Value == ResourceClump.stumpIndex && ax.UpgradeLevel >= 1)
                 {
                     return false;
                 }
-                else if (__instance.parentSheetIndex.Value == 602 && ax.UpgradeLevel >= 2)
+                else if (__instance.parentSheetIndex.Value == ResourceClump.hollowLogIndex && ax.UpgradeLevel >= 2)
                 {
                     return false;
                 }

@@ -52,8 +52,8 @@ namespace TelteLor
             // size is in pixels and a tile is 64 pixels. This shifts the origin back by half the
             // sprite, measured in tiles: a 128-pixel-wide sprite moves 1 tile left. The +32 pixel
             // offset when drawing then centres it on the tile.
-            tile.X -= (size.X / 2) / 64F;
-            tile.Y -= (size.Y / 2) / 64F;
+            tile.X -= (size.X / 2) / Game1.tileSize;
+            tile.Y -= (size.Y / 2) / Game1.tileSize;
             if (TextureAssets.TryGet(file, out var texture))
             {
                 animates.Add(new Animate(tile, size, texture, frames));
@@ -114,7 +114,7 @@ namespace TelteLor
                     // silently.
                     if (TextureAssets.TryGet("UI/Aim", out var texture))
                     {
-                        Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, aim.tile * 64F + new Vector2(32f, 32f)),
+                        Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, aim.tile * Game1.tileSize + new Vector2(32f, 32f)),
                             new Rectangle?(Game1.getSourceRectForStandardTileSheet(texture, 0, -1, -1)), aim.color, 0f, new Vector2(32f, 32f), aim.GetScale(), SpriteEffects.None, -1f);
                     }
                 }
@@ -129,7 +129,7 @@ namespace TelteLor
                 // 0.5. All four channels are scaled, so the tint fades along with the opacity.
                 var percent = (tile.time / tile.duration) * tile.alpha;
                 var c = new Color(percent, percent, percent, percent);
-                Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, tile.position * 64),
+                Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, tile.position * Game1.tileSize),
                     new Rectangle?(Game1.getSourceRectForStandardTileSheet(texture, tile.girdIndex, -1, -1)), c, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
                 // Time is subtracted after drawing, so the first frame is drawn at full strength.
                 tile.time -= Time.daltaTimeRenderedWorld;
@@ -145,7 +145,7 @@ namespace TelteLor
             for (var i = 0; i < animates.Count; i++)
             {
                 var animate = animates[i];
-                Game1.spriteBatch.Draw(animate.texture, Game1.GlobalToLocal(Game1.viewport, animate.position * 64) + new Vector2(32f, 32f),
+                Game1.spriteBatch.Draw(animate.texture, Game1.GlobalToLocal(Game1.viewport, animate.position * Game1.tileSize) + new Vector2(32f, 32f),
                     new Rectangle?(Game1.getSourceRectForStandardTileSheet(animate.texture, animate.GetFrame(), (int)animate.size.X, (int)animate.size.Y)), Color.White, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
                 animate.time += Time.daltaTimeRenderedWorld;
                 // The animation is dropped once its time passes the sum of all frame durations.

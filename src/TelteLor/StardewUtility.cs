@@ -110,7 +110,7 @@ namespace TelteLor
         {
             // Whole-pixel coordinates divided by 64 give the tile. e.g. viewport X 1000 plus mouse
             // X 30 gives tile 16.
-            return new Vector2((Game1.viewport.X + Game1.getOldMouseX()) / 64, (Game1.viewport.Y + Game1.getOldMouseY()) / 64);
+            return new Vector2((Game1.viewport.X + Game1.getOldMouseX()) / Game1.tileSize, (Game1.viewport.Y + Game1.getOldMouseY()) / Game1.tileSize);
         }
         /// <summary>
         /// 替换文本的性别标签
@@ -421,14 +421,14 @@ namespace TelteLor
             // than where the sprite's corner is.
             var boundingBox = who.GetBoundingBox();
             var center = new Vector2(boundingBox.X + boundingBox.Width / 2, boundingBox.Y + boundingBox.Height / 2);
-            return new Vector2((int)(center.X / 64f), (int)(center.Y / 64f));
+            return new Vector2((int)(center.X / Game1.tileSize), (int)(center.Y / Game1.tileSize));
         }
 
         public static Vector2 GetFarmerToolLocation(Farmer who)
         {
             // Tool location is in pixels and is converted to a tile by truncating division by 64.
             var toolLocation = who.GetToolLocation();
-            return new Vector2((int)(toolLocation.X / 64f), (int)(toolLocation.Y / 64f));
+            return new Vector2((int)(toolLocation.X / Game1.tileSize), (int)(toolLocation.Y / Game1.tileSize));
         }
 
         /// <summary>
@@ -466,7 +466,7 @@ namespace TelteLor
             // Same centre-of-bounding-box rule as GetFarmerTile, for any character.
             var boundingBox = who.GetBoundingBox();
             var center = new Vector2(boundingBox.X + boundingBox.Width / 2, boundingBox.Y + boundingBox.Height / 2);
-            return new Vector2((int)(center.X / 64f), (int)(center.Y / 64f));
+            return new Vector2((int)(center.X / Game1.tileSize), (int)(center.Y / Game1.tileSize));
         }
     }
 }

@@ -627,7 +627,7 @@ public class Processing
     public static bool TryGetCurrentAxe(out Axe axe)
     {
         Farmer farmer = Game1.player;
-        if (farmer.CurrentTool != null && farmer.CurrentTool is Axe currentAxe)
+        if (farmer.CurrentTool is Axe currentAxe)
         {
             axe = currentAxe;
             return true;

@@ -153,8 +153,7 @@ namespace TelteLor
 			// the difference.
 			for (int i = 0; i < who.currentLocation.characters.Count; i++)
 			{
-				Monster monster;
-				if ((monster = (who.currentLocation.characters[i] as Monster)) != null)
+				if (who.currentLocation.characters[i] is Monster monster)
 				{
 					_monsters[monster] = monster.Health;
 				}

@@ -115,7 +115,7 @@ namespace TelteLor
                     if (TextureAssets.TryGet("UI/Aim", out var texture))
                     {
                         Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, aim.tile * Game1.tileSize + new Vector2(32f, 32f)),
-                            new Rectangle?(Game1.getSourceRectForStandardTileSheet(texture, 0, -1, -1)), aim.color, 0f, new Vector2(32f, 32f), aim.GetScale(), SpriteEffects.None, -1f);
+                            Game1.getSourceRectForStandardTileSheet(texture, 0, -1, -1), aim.color, 0f, new Vector2(32f, 32f), aim.GetScale(), SpriteEffects.None, -1f);
                     }
                 }
             }
@@ -130,7 +130,7 @@ namespace TelteLor
                 var percent = (tile.time / tile.duration) * tile.alpha;
                 var c = new Color(percent, percent, percent, percent);
                 Game1.spriteBatch.Draw(texture, Game1.GlobalToLocal(Game1.viewport, tile.position * Game1.tileSize),
-                    new Rectangle?(Game1.getSourceRectForStandardTileSheet(texture, tile.girdIndex, -1, -1)), c, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
+                    Game1.getSourceRectForStandardTileSheet(texture, tile.girdIndex, -1, -1), c, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
                 // Time is subtracted after drawing, so the first frame is drawn at full strength.
                 tile.time -= Time.daltaTimeRenderedWorld;
                 if (tile.time <= 0)
@@ -146,7 +146,7 @@ namespace TelteLor
             {
                 var animate = animates[i];
                 Game1.spriteBatch.Draw(animate.texture, Game1.GlobalToLocal(Game1.viewport, animate.position * Game1.tileSize) + new Vector2(32f, 32f),
-                    new Rectangle?(Game1.getSourceRectForStandardTileSheet(animate.texture, animate.GetFrame(), (int)animate.size.X, (int)animate.size.Y)), Color.White, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
+                    Game1.getSourceRectForStandardTileSheet(animate.texture, animate.GetFrame(), (int)animate.size.X, (int)animate.size.Y), Color.White, 0f, Vector2.Zero, 1F, SpriteEffects.None, 0.999f);
                 animate.time += Time.daltaTimeRenderedWorld;
                 // The animation is dropped once its time passes the sum of all frame durations.
                 if (animate.GetFrame() == -1)

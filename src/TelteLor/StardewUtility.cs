@@ -47,8 +47,7 @@ namespace TelteLor
         /// <returns></returns>
         public static Object DropItem(NetPosition position, GameLocation location, string item, int stack, int quality)
         {
-            Object @object = null;
-            @object = new Object(item, stack, false, -1, quality);
+            var @object = new Object(item, stack, false, -1, quality);
             // The item is dropped as debris at the pixel position and returned, so the caller can
             // still read it.
             Game1.createItemDebris(@object, position.Get(), -1, location, -1, false);
